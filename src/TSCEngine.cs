@@ -1,0 +1,105 @@
+using System;
+using TimeSeriesComparatorLib;
+
+namespace DHI.TimeSeriesComparator.Data
+{
+    /// <summary>
+    /// Builds a comparator for one observed and one simulated item, limited to the comparison
+    /// period.
+    /// </summary>
+    public class TSCEngine
+    {
+        #region properties
+
+        public TimeSeriesComparatorLib.TimeSeriesComparator TSComparator { get; set; }
+        
+        #endregion properties
+
+        #region ctor
+
+        public TSCEngine(CompareData cd)
+        {
+            
+            // On any failure TSComparator stays null, so RunEngine will report an error instead of
+            // this constructor throwing.
+            try
+            {
+                TimeSeries obstimeseries = new TimeSeries(cd.ObsFileName, cd.SelectedObsItem);
+                TimeSeries simtimeseries = new TimeSeries(cd.SimFileName, cd.SelectedSimItem);
+                obstimeseries.LoadData();
+                simtimeseries.LoadData();
+                this.TSComparator = new TimeSeriesComparatorLib.TimeSeriesComparator(obstimeseries, simtimeseries);
+                TSComparator.SetTimeInterval(cd.CompStartTime, cd.CompEndTime);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public TSCEngine(CompareData cd, CombData combination)
+        {
+            TimeSeries tso = new TimeSeries(cd.ObsFileName, combination.ObsItemNo);
+            TimeSeries tss = new TimeSeries(cd.SimFileName, combination.SimItemNo);
+            // The cached series is matched by file name ignoring case, and by item number, so an
+            // item already loaded is not read again.
+            TimeSeries tmpo = cd.ObsTimeseries.Find(ss=>ss.fileName.ToUpper()==cd.ObsFileName.ToUpper() && ss.itemNumber==combination.ObsItemNo);
+            if (tmpo != null)
+            {
+                if (tmpo.data == null || tmpo.time == null)
+                {
+                    tmpo.LoadData();
+                }
+                tso.Close();
+                tso = tmpo;
+            }
+            else
+            {
+                tso.LoadData();
+            }
+            TimeSeries tmps = cd.SimTimeSeries.Find(ss=>ss.fileName.ToUpper()==cd.SimFileName.ToUpper() && ss.itemNumber==combination.SimItemNo);
+            if (tmps != null)
+            {
+                if (tmps.data == null || tmps.time == null)
+                {
+                    tmps.LoadData();
+                }
+                tss.Close();
+                tss = tmps;
+            }
+            else
+            {
+                tss.LoadData();
+            }
+            // Both series are closed before comparison, so the comparator must work from data that
+            // is already loaded.
+            tso.Close();
+            tss.Close();
+            this.TSComparator = new TimeSeriesComparatorLib.TimeSeriesComparator(tso, tss);
+            TSComparator.SetTimeInterval(cd.CompStartTime, cd.CompEndTime);
+        }
+        #endregion ctor
+
+        #region methods
+
+        /// <summary>
+        /// Synchronisation must come before the indices are computed, because the indices are built
+        /// from the aligned series.
+        /// </summary>
+        public bool RunEngine(ref string errorMsg)
+        {
+            try
+            {
+                TSComparator.Synchronize();
+
+                TSComparator.ComputePerformanceIndices();
+            }
+            catch (Exception e)
+            {
+                errorMsg = e.Message;
+                return false;
+            }
+            return true;
+        }
+        #endregion methods
+    }
+}
