@@ -31,8 +31,9 @@ namespace DHI.TimeSeriesComparator.Data
         {
             this.Dfs0FileName = filename;
             IDfsFile dfsFile = this.OpenDfsFile(filename);
-            // Files with a relative time axis are treated as if they could not be opened.
-            if (dfsFile == null ||
+            // Files with a relative time axis or no time steps are treated as if they could not be
+            // opened.
+            if (dfsFile == null || dfsFile.FileInfo.TimeAxis.NumberOfTimeSteps == 0 ||
                 (dfsFile.FileInfo.TimeAxis.TimeAxisType != TimeAxisType.CalendarEquidistant &&
                  dfsFile.FileInfo.TimeAxis.TimeAxisType != TimeAxisType.CalendarNonEquidistant))
             {
@@ -43,8 +44,7 @@ namespace DHI.TimeSeriesComparator.Data
                 this.TimeSteps = dfsFile.FileInfo.TimeAxis.NumberOfTimeSteps;
                 DateTime[] dtarray = dfsFile.FileInfo.TimeAxis.GetDateTimes();
                 this.StartTime = dtarray[0];
-                // The end time is taken from the last entry of the time array, so a file with no
-                // time steps would fail here.
+                // The end time is taken from the last entry of the time array.
                 this.EndTime = dtarray[dtarray.Count() - 1];
                 this.FileTitle = dfsFile.FileInfo.FileTitle;
                 IDfsTemporalAxis ta = dfsFile.FileInfo.TimeAxis;

@@ -12,6 +12,7 @@ namespace DHI.TimeSeriesComparator.Data
         #region properties
 
         public TimeSeriesComparatorLib.TimeSeriesComparator TSComparator { get; set; }
+        private Exception LoadError { get; set; }
         
         #endregion properties
 
@@ -20,19 +21,22 @@ namespace DHI.TimeSeriesComparator.Data
         public TSCEngine(CompareData cd)
         {
             
-            // On any failure TSComparator stays null, so RunEngine will report an error instead of
-            // this constructor throwing.
+            // On any failure the error is kept, so RunEngine will report it instead of this
+            // constructor throwing.
             try
             {
                 TimeSeries obstimeseries = new TimeSeries(cd.ObsFileName, cd.SelectedObsItem);
                 TimeSeries simtimeseries = new TimeSeries(cd.SimFileName, cd.SelectedSimItem);
                 obstimeseries.LoadData();
                 simtimeseries.LoadData();
+                obstimeseries.Close();
+                simtimeseries.Close();
                 this.TSComparator = new TimeSeriesComparatorLib.TimeSeriesComparator(obstimeseries, simtimeseries);
                 TSComparator.SetTimeInterval(cd.CompStartTime, cd.CompEndTime);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                LoadError = e;
             }
         }
 
@@ -87,6 +91,11 @@ namespace DHI.TimeSeriesComparator.Data
         /// </summary>
         public bool RunEngine(ref string errorMsg)
         {
+            if (LoadError != null)
+            {
+                errorMsg = LoadError.Message;
+                return false;
+            }
             try
             {
                 TSComparator.Synchronize();

@@ -98,7 +98,7 @@ namespace DHI.TimeSeriesComparator.Tests
         {
             string errorMsg = string.Empty;
             Assert.False(new TSCEngine(Settings(2, At(1), At(4))).RunEngine(ref errorMsg));
-            Assert.NotEmpty(errorMsg);
+            Assert.StartsWith("Item 2 of file", errorMsg);
 
             Assert.False(new TSCEngine(Settings(1, At(0).AddHours(-1), At(0))).RunEngine(ref errorMsg));
             Assert.StartsWith("No step", errorMsg);
