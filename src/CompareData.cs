@@ -152,36 +152,29 @@ namespace DHI.TimeSeriesComparator.Data
         {
             base.ReadData(pfsHandle);
             //section for Obs file
-            IntPtr pSteObs = base.PfsGetSection(pfsHandle, "Observation");
-            this.ObsFileName    = base.PfsReadFilename(pSteObs, "filename", 1, 1, ObsFileName);
-            this.SelectedObsItem = base.PfsReadParam(pSteObs, "itemnumber", 1, 1, SelectedObsItem);
-            IntPtr pSimpSection = base.PfsGetSection(pfsHandle, "Simulation");
-            this.SimFileName = base.PfsReadFilename(pSimpSection, "filename", 1, 1, SimFileName);
-            this.SelectedSimItem = base.PfsReadParam(pSimpSection, "itemnumber", 1, 1, SelectedSimItem);
+            IntPtr pObsSection = base.PfsGetSection(pfsHandle, "Observation");
+            this.ObsFileName    = base.PfsReadFilename(pObsSection, "filename", 1, 1, ObsFileName);
+            this.SelectedObsItem = base.PfsReadParam(pObsSection, "itemnumber", 1, 1, SelectedObsItem);
+            IntPtr pSimSection = base.PfsGetSection(pfsHandle, "Simulation");
+            this.SimFileName = base.PfsReadFilename(pSimSection, "filename", 1, 1, SimFileName);
+            this.SelectedSimItem = base.PfsReadParam(pSimSection, "itemnumber", 1, 1, SelectedSimItem);
             // The combination list is always replaced by a new one, even when the count is zero.
             IntPtr pCombSect = base.PfsGetSection(pfsHandle, "Combinations");
-            int count = 0;
-            count = base.PfsReadParam(pCombSect, "count", 1, 1, count);
+            int count = base.PfsReadParam(pCombSect, "count", 1, 1, 0);
             this.CombDataList = new List<CombData>();
             // The loop position becomes the combination Index, so indices after reload run
             // 1..count regardless of what they were before saving.
             for (int i = 1; i <= count; i++)
             {
                 IntPtr pCombSingSect = base.PfsGetSection(pCombSect, string.Format("Combination_{0}", i));
-                string sIP = string.Empty;
-                string sIO = string.Empty;
-                int nIP = 0;
-                int nIO = 0;
-                bool isUsed = false;
-                sIP = base.PfsReadParam(pCombSingSect, "SimItem", 1, 1, sIP);
-                sIO = base.PfsReadParam(pCombSingSect, "ObsItem", 1, 1, sIO);
-                nIP = base.PfsReadParam(pCombSingSect, "SimItemNo", 1, 1, nIP);
-                nIO = base.PfsReadParam(pCombSingSect, "ObsItemNo", 1, 1, nIO);
-                isUsed = base.PfsReadParam(pCombSingSect, "IsUsed", 1, 1, isUsed);
+                string simItem = base.PfsReadParam(pCombSingSect, "SimItem", 1, 1, string.Empty);
+                string obsItem = base.PfsReadParam(pCombSingSect, "ObsItem", 1, 1, string.Empty);
+                int simItemNo = base.PfsReadParam(pCombSingSect, "SimItemNo", 1, 1, 0);
+                int obsItemNo = base.PfsReadParam(pCombSingSect, "ObsItemNo", 1, 1, 0);
+                bool isUsed = base.PfsReadParam(pCombSingSect, "IsUsed", 1, 1, false);
                 // CombData takes the observation values first, so the simulation values read above
                 // must be passed in the second and fourth places.
-                CombData cd = new CombData(sIO, sIP, nIO, nIP, i, isUsed);
-                this.CombDataList.Add(cd);
+                this.CombDataList.Add(new CombData(obsItem, simItem, obsItemNo, simItemNo, i, isUsed));
             }
             IntPtr pTimeSect = base.PfsGetSection(pfsHandle, "TimeInterval");
             this.CompStartTime = base.PfsReadParam(pTimeSect, "starttime", 1, 1, CompStartTime);
