@@ -47,8 +47,7 @@ namespace DHI.TimeSeriesComparator.Data
                 // The end time is taken from the last entry of the time array.
                 this.EndTime = dtarray[dtarray.Count() - 1];
                 this.FileTitle = dfsFile.FileInfo.FileTitle;
-                IDfsTemporalAxis ta = dfsFile.FileInfo.TimeAxis;
-                TimeStepInSecond = ta.TimeStepInSeconds();
+                TimeStepInSecond = dfsFile.FileInfo.TimeAxis.TimeStepInSeconds();
                 this.ItemList = new List<string>();
                 for (int i = 0; i < dfsFile.ItemInfo.Count; i++)
                 {
@@ -117,11 +116,11 @@ namespace DHI.TimeSeriesComparator.Data
                     return false;
 
                 // The read goes through DFSFile, which OpenDfsFile has just set to this same file.
-                bool flag = GetDfs0Item(DFSFile, nItemNo,
+                bool isRead = GetDfs0Item(DFSFile, nItemNo,
                 out itemName, out itemDescription, out itemUnit,
                 out timeArray, out YArray, out deleteValue, out timeIsDouble);
                 dfs0File.Close();
-                return flag;
+                return isRead;
         }
 
         private bool GetDfs0Item(IDfsFile dfs0File, int nItemNo,
@@ -160,7 +159,7 @@ namespace DHI.TimeSeriesComparator.Data
             }
             else
             {
-                deleteValue = Convert.ToDouble(fi.DeleteValueFloat);
+                deleteValue = fi.DeleteValueFloat;
             }
 
             IDfsTemporalAxis ta = dfs0File.FileInfo.TimeAxis;
@@ -175,7 +174,7 @@ namespace DHI.TimeSeriesComparator.Data
                 firstTime = dfsNonEqCalendarAx != null ? dfsNonEqCalendarAx.StartDateTime : dfsEqCalendarAx.StartDateTime;
             }
 
-            eumUnit[] timeAllowedUnits = EUMWrapper.GetItemAllowedUnits((eumItem)100212);
+            eumUnit[] timeAllowedUnits = EUMWrapper.GetItemAllowedUnits(eumItem.eumITime);
             bool convertTime = timeAllowedUnits.Contains(ta.TimeUnit);
 
             for (int i = 0; i < timeSteps; i++)

@@ -20,7 +20,7 @@ namespace DHI.Generic.MikeZero
 
     public enum eumItem
     {
-        /// <summary>The time item, which DfsFileInfo names by its number.</summary>
+        /// <summary>The time item, whose allowed units DfsFileInfo asks for.</summary>
         eumITime = 100212
     }
 
