@@ -196,9 +196,7 @@ namespace DHI.TimeSeriesComparator.Data
 
             nRow = Performance.NewRow();
             nRow["Indice"] = "Index of Agreement";
-            // The column lookup ignores case when only one column matches, so "value" still finds
-            // the Value column.
-            nRow["value"] = Engine.TSComparator.GetIndexOfAgreement().ToString(format);
+            nRow["Value"] = Engine.TSComparator.GetIndexOfAgreement().ToString(format);
             nRow["Unit"] = "[-]";
             this.Performance.Rows.Add(nRow);
         }
@@ -289,17 +287,14 @@ namespace DHI.TimeSeriesComparator.Data
         {
             StringBuilder builder = new StringBuilder();
             builder.Append("\r\nPerformance Indices:");
-            string info = string.Empty;
             foreach (DataRow row in Performance.Rows)
             {
-                info = string.Format("\r\n\t{0} = {1}", row[0], row[1]);
-                builder.Append(info);
+                builder.Append(string.Format("\r\n\t{0} = {1}", row[0], row[1]));
             }
             builder.Append("\r\n\nStatistics:");
             foreach (DataRow row in Statistics.Rows)
             {
-                info = string.Format("\r\n\t{0}: {1}\t{2}", row[0], row[1], row[2]);
-                builder.Append(info);
+                builder.Append(string.Format("\r\n\t{0}: {1}\t{2}", row[0], row[1], row[2]));
             }
             builder.Append("\r\n");
             return builder.ToString();
