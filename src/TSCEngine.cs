@@ -46,29 +46,29 @@ namespace DHI.TimeSeriesComparator.Data
             TimeSeries tss = new TimeSeries(cd.SimFileName, combination.SimItemNo);
             // The cached series is matched by file name ignoring case, and by item number, so an
             // item already loaded is not read again.
-            TimeSeries tmpo = cd.ObsTimeseries.Find(ss=>ss.fileName.ToUpper()==cd.ObsFileName.ToUpper() && ss.itemNumber==combination.ObsItemNo);
-            if (tmpo != null)
+            TimeSeries cachedObs = cd.ObsTimeseries.Find(ss=>ss.fileName.ToUpper()==cd.ObsFileName.ToUpper() && ss.itemNumber==combination.ObsItemNo);
+            if (cachedObs != null)
             {
-                if (tmpo.data == null || tmpo.time == null)
+                if (cachedObs.data == null || cachedObs.time == null)
                 {
-                    tmpo.LoadData();
+                    cachedObs.LoadData();
                 }
                 tso.Close();
-                tso = tmpo;
+                tso = cachedObs;
             }
             else
             {
                 tso.LoadData();
             }
-            TimeSeries tmps = cd.SimTimeSeries.Find(ss=>ss.fileName.ToUpper()==cd.SimFileName.ToUpper() && ss.itemNumber==combination.SimItemNo);
-            if (tmps != null)
+            TimeSeries cachedSim = cd.SimTimeSeries.Find(ss=>ss.fileName.ToUpper()==cd.SimFileName.ToUpper() && ss.itemNumber==combination.SimItemNo);
+            if (cachedSim != null)
             {
-                if (tmps.data == null || tmps.time == null)
+                if (cachedSim.data == null || cachedSim.time == null)
                 {
-                    tmps.LoadData();
+                    cachedSim.LoadData();
                 }
                 tss.Close();
-                tss = tmps;
+                tss = cachedSim;
             }
             else
             {
